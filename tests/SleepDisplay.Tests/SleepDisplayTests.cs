@@ -67,6 +67,9 @@ namespace VeltaDex.SleepDisplay.Tests
             Assert.AreEqual(5, Find<NumericUpDown>("_Time").Value);
             Assert.AreEqual("Seconds", Find<ComboBox>("_TimePeriod").Text);
             Assert.AreEqual("v1.0.0.0", Find<Label>("_Version").Text);
+            IconPanel icon = Find<IconPanel>("iconPanel1");
+            icon.Icon = null;
+            icon.DrawToBitmap(new System.Drawing.Bitmap(32, 32), icon.ClientRectangle);
         }
 
         [Test]

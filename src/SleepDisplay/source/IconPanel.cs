@@ -29,7 +29,8 @@ namespace VeltaDex.SleepDisplay
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
-            e.Graphics.DrawIcon(_Icon, ClientRectangle);
+            if(_Icon != null)
+                e.Graphics.DrawIcon(_Icon, ClientRectangle);
         }
     }
 }
