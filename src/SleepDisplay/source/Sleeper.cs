@@ -85,7 +85,7 @@ namespace VeltaDex.SleepDisplay
             }
 
             //Turn off the display
-            int message = DefWindowProcA((int)_Handle, WM_SYSCOMMAND,SC_MONITORPOWER, SC_MONITORPOWER_SHUTOFF);
+            DefWindowProcA((int)_Handle, WM_SYSCOMMAND,SC_MONITORPOWER, SC_MONITORPOWER_SHUTOFF);
 
             if(DisplaySlept != null)
                 DisplaySlept(this, EventArgs.Empty);
